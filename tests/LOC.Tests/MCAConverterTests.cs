@@ -1,7 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
-using BitMiracle.LibTiff.Classic;
 using LOC.RABBIT;
 using Xunit;
 
@@ -40,22 +40,10 @@ namespace Tests
 
             for (int f = 0; f < 2; f++)
             {
-                using (Tiff tiff = Tiff.Open(Path.Combine(save, "TTC" + f + ".tif"), "r"))
-                {
-                    int width = tiff.GetField(TiffTag.IMAGEWIDTH)[0].ToInt();
-                    Assert.Equal(5 + f, width);
-                    Assert.Equal(3, tiff.GetField(TiffTag.IMAGELENGTH)[0].ToInt());
-                    Assert.Equal(16, tiff.GetField(TiffTag.BITSPERSAMPLE)[0].ToInt());
-                    byte[] line = new byte[tiff.ScanlineSize()];
-                    for (int row = 0; row < 3; row++)
-                    {
-                        tiff.ReadScanline(line, row);
-                        for (int col = 0; col < width; col++)
-                        {
-                            Assert.Equal(samples[f][row * width + col], BitConverter.ToUInt16(line, 2 * col));
-                        }
-                    }
-                }
+                float[] pixels = TestData.ReadTiff(Path.Combine(save, "TTC" + f + ".tif"), 16, out int width, out int height);
+                Assert.Equal(5 + f, width);
+                Assert.Equal(3, height);
+                Assert.Equal(samples[f].Select(v => (float)v), pixels);
             }
         }
     }
