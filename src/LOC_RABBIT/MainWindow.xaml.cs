@@ -304,7 +304,7 @@ namespace MIVIREX
                     swReport.WriteLine("ImageName    Mica_1    Mica_2    Mica_3    Mica_4    Mica_5");
                     break;
                 case MultiSpectralCamera.Sequoia:
-                    swReport.WriteLine("ImageName    Green    NIR    Red    RedEdge");
+                    swReport.WriteLine("ImageName    Green    Red    NIR    RedEdge");
                     break;
             }
 

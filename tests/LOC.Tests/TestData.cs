@@ -24,6 +24,21 @@ namespace Tests
         }
 
         /// <summary>
+        /// A smooth random texture, -1..1, that can be read at any point: a sum of waves of
+        /// 8 to 40 pixels.
+        /// </summary>
+        public static Func<double, double, double> Texture(int seed)
+        {
+            var random = new Random(seed);
+            var waves = Enumerable.Range(0, 60).Select(i =>
+            {
+                double angle = random.NextDouble() * Math.PI, frequency = 2 * Math.PI / (8 + 32 * random.NextDouble());
+                return (Kx: frequency * Math.Cos(angle), Ky: frequency * Math.Sin(angle), Phase: random.NextDouble() * 2 * Math.PI);
+            }).ToArray();
+            return (x, y) => Math.Tanh(waves.Sum(w => Math.Sin(w.Kx * x + w.Ky * y + w.Phase)) / 4);
+        }
+
+        /// <summary>
         /// A gray JPEG of gray(col, row), 0..255.
         /// </summary>
         public static byte[] Jpeg(int width, int height, Func<int, int, double> gray)

@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using LOC.Photogrammetry;
 
 namespace LOC.RABBIT
@@ -15,7 +18,8 @@ namespace LOC.RABBIT
     }
 
     /// <summary>
-    /// Band-to-band registration of the captures of one camera.
+    /// Band-to-band registration of the captures of one camera: every slave band is fitted to
+    /// the master band by an EPT and resampled onto it.
     /// </summary>
     public class RABBIT
     {
@@ -24,19 +28,95 @@ namespace LOC.RABBIT
         public InOrietation RGB_IO = new InOrietation();
         public ReportInfo[] Report;
         private InputInfo InputInfo;
+        private GrayImage[] Bands;      // the images of the capture at hand
 
         public RABBIT(InputInfo inputInfo)
         {
             InputInfo = inputInfo;
         }
 
+        /// <summary>
+        /// Registers one capture and writes it. When independent, or when no transform is held yet,
+        /// every slave band is fitted anew (Report in the camera's Report order); else the held
+        /// Report is used again.
+        /// </summary>
         public void BBR(FENLEVEL.ImageInfo imageInfo, bool isIndependent)
         {
-            throw new NotImplementedException();
+            if (InputInfo.FENLEVEL == MultiSpectralCamera.FLIR_DUO_PRO_R)
+            {
+                throw new NotImplementedException();
+            }
+            Bands = imageInfo.Bands.Select(b => ImageFile.ReadTiff(b.FileName)).ToArray();
+            int[] order = ReportOrder(InputInfo.FENLEVEL, Bands.Length, out int master);
+            GrayImage masterImage = Bands[master];
+            if (isIndependent || Report == null)
+            {
+                List<FeaturePoint> masterPoints = SURF.Detect(masterImage, InputInfo.FeaturePoints);
+                Report = order.Select(b => Register(masterPoints, masterImage, Bands[b], imageInfo.Bands[b].ReName)).ToArray();
+            }
+            var registered = (GrayImage[])Bands.Clone();
+            for (int k = 0; k < order.Length; k++)
+            {
+                registered[order[k]] = EPT.Resample(Bands[order[k]], Report[k].Coefs, masterImage.Width, masterImage.Height, IsGPU);
+            }
+            if (InputInfo.IsMultipage)
+            {
+                ImageFile.WriteTiff(Path.Combine(InputInfo.SaveFolder, imageInfo.Bands[master].ReName), registered);
+            }
+            else
+            {
+                for (int b = 0; b < registered.Length; b++)
+                {
+                    ImageFile.WriteTiff(Path.Combine(InputInfo.SavePath[b], imageInfo.Bands[b].ReName), registered[b]);
+                }
+            }
         }
 
+        /// <summary>
+        /// Releases the images of the last capture; the Report stays for the next run.
+        /// </summary>
         public void Dispose()
         {
+            Bands = null;
+        }
+
+        /// <summary>
+        /// The slave bands in Report order, and the master band, of each camera.
+        /// </summary>
+        private static int[] ReportOrder(MultiSpectralCamera camera, int bands, out int master)
+        {
+            switch (camera)
+            {
+                case MultiSpectralCamera.MCA_12:
+                    master = 9;
+                    return new[] { 0, 10, 11, 8, 5, 4, 3, 2, 6, 7, 1 };
+                case MultiSpectralCamera.RedEdge:
+                case MultiSpectralCamera.ALTUM:
+                case MultiSpectralCamera.Sentera:
+                    master = 4;
+                    return new[] { 3, 1, 2, 0 };
+                case MultiSpectralCamera.SEQUOIA:
+                    master = 3;
+                    return new[] { 2, 0, 1 };
+                default:
+                    master = 0;
+                    return Enumerable.Range(1, bands - 1).ToArray();
+            }
+        }
+
+        /// <summary>
+        /// Matches a slave image to the master points and fits its EPT.
+        /// </summary>
+        private ReportInfo Register(List<FeaturePoint> masterPoints, GrayImage master, GrayImage slave, string name)
+        {
+            List<FeaturePoint> slavePoints = SURF.Detect(slave, InputInfo.FeaturePoints);
+            double masterScale = EPT.Scale(master.Width, master.Height), slaveScale = EPT.Scale(slave.Width, slave.Height);
+            List<double[]> matches = SURF.Match(masterPoints, slavePoints, InputInfo.MatchingThres).Select(m => new[]
+            {
+                (m.Master.X - master.Width / 2.0) / masterScale, (m.Master.Y - master.Height / 2.0) / masterScale,
+                (m.Slave.X - slave.Width / 2.0) / slaveScale, (m.Slave.Y - slave.Height / 2.0) / slaveScale,
+            }).ToList();
+            return EPT.Fit(matches, slaveScale, name);
         }
     }
 }
