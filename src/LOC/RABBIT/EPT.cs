@@ -91,6 +91,15 @@ namespace LOC.RABBIT
                     result.Pixels[r * width + col] = Bilinear(slave, xs * slaveScale + slave.Width / 2.0, ys * slaveScale + slave.Height / 2.0);
                 }
             };
+            Rows(height, isGPU, row);
+            return result;
+        }
+
+        /// <summary>
+        /// Runs row for every row: on the GPU loop when isGPU, else in parallel on the CPU.
+        /// </summary>
+        public static void Rows(int height, bool isGPU, Action<int> row)
+        {
             if (isGPU)
             {
                 Alea.Parallel.GpuExtension.For(Gpu.Default, 0, height, row);
@@ -99,7 +108,6 @@ namespace LOC.RABBIT
             {
                 Parallel.For(0, height, row);
             }
-            return result;
         }
 
         /// <summary>

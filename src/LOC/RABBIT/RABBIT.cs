@@ -44,7 +44,8 @@ namespace LOC.RABBIT
         {
             if (InputInfo.FENLEVEL == MultiSpectralCamera.FLIR_DUO_PRO_R)
             {
-                throw new NotImplementedException();
+                BBRFLIR(imageInfo.Bands[0], isIndependent);
+                return;
             }
             Bands = imageInfo.Bands.Select(b => ImageFile.ReadTiff(b.FileName)).ToArray();
             int[] order = ReportOrder(InputInfo.FENLEVEL, Bands.Length, out int master);
@@ -70,6 +71,66 @@ namespace LOC.RABBIT
                     ImageFile.WriteTiff(Path.Combine(InputInfo.SavePath[b], imageInfo.Bands[b].ReName), registered[b]);
                 }
             }
+        }
+
+        /// <summary>
+        /// FLIR Duo Pro R: the thermal image (IO) and the embedded visible image (RGB_IO, as gray)
+        /// are lens-corrected into pinhole images at the thermal pixel scale, and the corrected
+        /// thermal is fitted to the corrected visible. Writes Original, LOC and Aligned (with the
+        /// visible grid as _RGB), or the visible grid and the aligned thermal as two pages.
+        /// </summary>
+        private void BBRFLIR(FENLEVEL.ImageInfo.BandInfo band, bool isIndependent)
+        {
+            RadiometricJpeg flir = RadiometricJpeg.Read(band.FileName);
+            GrayImage visible = ImageFile.DecodeJpeg(flir.Visible);
+            double scale = IO.FocalLengthPixel, ratio = scale / RGB_IO.FocalLengthPixel;
+            GrayImage thermal = Undistort(flir.Thermal, IO, scale, flir.Thermal.Width, flir.Thermal.Height);
+            GrayImage master = Undistort(visible, RGB_IO, scale, (int)Math.Round(visible.Width * ratio), (int)Math.Round(visible.Height * ratio));
+            Bands = new[] { flir.Thermal, thermal, master };
+            if (isIndependent || Report == null)
+            {
+                Report = new[] { Register(SURF.Detect(master, InputInfo.FeaturePoints), master, thermal, band.ReName) };
+            }
+            Report[0].FileName = Path.GetFileName(band.FileName);
+            GrayImage aligned = EPT.Resample(thermal, Report[0].Coefs, master.Width, master.Height, IsGPU);
+            if (InputInfo.IsMultipage)
+            {
+                ImageFile.WriteTiff(Path.Combine(InputInfo.SaveFolder, band.ReName), master, aligned);
+            }
+            else
+            {
+                ImageFile.WriteTiff(Path.Combine(InputInfo.SavePath[0], band.ReName), flir.Thermal);
+                ImageFile.WriteTiff(Path.Combine(InputInfo.SavePath[1], band.ReName), thermal);
+                ImageFile.WriteTiff(Path.Combine(InputInfo.SavePath[2], band.ReName), aligned);
+                ImageFile.WriteTiff(Path.Combine(InputInfo.SavePath[2], Path.GetFileNameWithoutExtension(band.ReName) + "_RGB.tif"), master);
+            }
+        }
+
+        /// <summary>
+        /// The pinhole image (width x height, scale pixels per unit of focal length) of an image
+        /// corrected by its Australis lens model; the correction is inverted per pixel by fixed point.
+        /// </summary>
+        private GrayImage Undistort(GrayImage image, InOrietation io, double scale, int width, int height)
+        {
+            var result = new GrayImage(width, height, image.Bits);
+            EPT.Rows(height, IsGPU, row =>
+            {
+                for (int col = 0; col < width; col++)
+                {
+                    double xc = (col - width / 2.0) / scale * io.FocalLength, yc = -(row - height / 2.0) / scale * io.FocalLength;
+                    double xb = xc, yb = yc;
+                    for (int i = 0; i < 5; i++)
+                    {
+                        double r2 = xb * xb + yb * yb, k = io.K1 * r2 + io.K2 * r2 * r2 + io.K3 * r2 * r2 * r2;
+                        double dx = xb * k + io.P1 * (r2 + 2 * xb * xb) + 2 * io.P2 * xb * yb + io.B1 * xb + io.B2 * yb;
+                        double dy = yb * k + 2 * io.P1 * xb * yb + io.P2 * (r2 + 2 * yb * yb);
+                        xb = xc - dx;
+                        yb = yc - dy;
+                    }
+                    result.Pixels[row * width + col] = EPT.Bilinear(image, image.Width / 2.0 + (xb + io.Xp) / io.PixelSize, image.Height / 2.0 - (yb + io.Yp) / io.PixelSize);
+                }
+            });
+            return result;
         }
 
         /// <summary>
