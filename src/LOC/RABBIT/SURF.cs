@@ -98,7 +98,7 @@ namespace LOC.RABBIT
                 for (int m = 0; m < master.Count; m++)
                 {
                     double distance = 0;
-                    for (int i = 0; i < 64; i++)
+                    for (int i = 0; i < 64 && distance < second; i++)
                     {
                         double d = slave[s].Descriptor[i] - master[m].Descriptor[i];
                         distance += d * d;
