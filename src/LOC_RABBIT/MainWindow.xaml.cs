@@ -55,9 +55,11 @@ namespace MIVIREX
                     NewProject.ShowDialog();    
                 }
             }
+            Listbox.Items.Clear();
             if (NewProject.ImageList == null)
             {
                 NewProject = null;
+                EditProjectItem.IsEnabled = RABBITButton.IsEnabled = false;
             }
 
             else
@@ -401,7 +403,15 @@ namespace MIVIREX
         }
         void Finish(System.Object sender, RunWorkerCompletedEventArgs e)
         {
-            ProcessingText.Text = "Finished";
+            if (e.Error == null)
+            {
+                ProcessingText.Text = "Finished";
+            }
+            else
+            {
+                ProcessingText.Text = "Failed";
+                MessageBox.Show(e.Error.Message, "Registration Failed", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
             RABBIT.Dispose();
         }
         private void Window_Closing(object sender, CancelEventArgs e)
@@ -415,6 +425,10 @@ namespace MIVIREX
                 if (MessageBox.Show("Do you want to clos the application?", "Program Running", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
                     Application.Current.Shutdown();
+                }
+                else
+                {
+                    e.Cancel = true;
                 }
             }
         }
