@@ -56,7 +56,13 @@ namespace MIVIREX {
             var item = sender as TreeViewItem;
             if (item.Items.Count == 1 && item.Items[0] == dummyNode) {
                 item.Items.Clear();
-                foreach (string directory in Directory.GetDirectories(item.Tag.ToString())) {
+                string[] directories;
+                try {
+                    directories = Directory.GetDirectories(item.Tag.ToString());
+                } catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException) {
+                    return;
+                }
+                foreach (string directory in directories) {
                     DirectoryInfo di32 = new DirectoryInfo(directory);
                     if((di32.Attributes & FileAttributes.Hidden) == FileAttributes.Hidden) {
                         continue;
@@ -79,8 +85,6 @@ namespace MIVIREX {
 
             TreeViewItem selectItem = ((TreeView)sender).SelectedItem as TreeViewItem;
             SelectFolderPath = selectItem.Tag.ToString();
-
-            DirectoryInfo[] dInfo = new DirectoryInfo(SelectFolderPath).GetDirectories("*.*");
 
             if(SelectPath.IsReadOnly == false) {
                 SelectPath.Text = SelectFolderPath;
@@ -402,7 +406,13 @@ namespace MIVIREX {
                         }
                 }
                
-                loc.ReadMultiSpectralList(SelectFolderPath, FENLEVEL, out ImageList);
+                try {
+                    loc.ReadMultiSpectralList(SelectFolderPath, FENLEVEL, out ImageList);
+                } catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException) {
+                    ImageList = null;
+                    MessageBox.Show(ex.Message);
+                    return;
+                }
 
                 this.Hide();
              }
@@ -413,7 +423,7 @@ namespace MIVIREX {
             var loc = new LOC.Photogrammetry.FileIO();
 
             Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog();
-            dialog.InitialDirectory = Directory.GetParent(SelectFolderPath).ToString();
+            dialog.InitialDirectory = Path.GetDirectoryName(SelectFolderPath);
            
             if(dialog.ShowDialog() == true) {
                 try {
