@@ -50,7 +50,16 @@ namespace MIVIREX
             if (tvi.Items.Count == 1 && tvi.Items[0] == dummyNode)
             {
                 tvi.Items.Clear();
-                foreach (string s in Directory.GetDirectories(tvi.Tag.ToString()))
+                string[] directories;
+                try
+                {
+                    directories = Directory.GetDirectories(tvi.Tag.ToString());
+                }
+                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                {
+                    return;
+                }
+                foreach (string s in directories)
                 {
                     DirectoryInfo attr = new DirectoryInfo(s);
                     if ((attr.Attributes & FileAttributes.Hidden) != FileAttributes.Hidden)
@@ -81,7 +90,16 @@ namespace MIVIREX
         private void Start_Click(object sender, RoutedEventArgs e)
         {
             Hide();
-            DirectoryInfo[] dirs = new DirectoryInfo(SelectFolderPath).GetDirectories(".");
+            DirectoryInfo[] dirs;
+            try
+            {
+                dirs = new DirectoryInfo(SelectFolderPath).GetDirectories(".");
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            {
+                MessageBox.Show(ex.Message);
+                return;
+            }
             if(Format=="RAW")
             {
                 String savepath = Directory.GetParent(SelectFolderPath) + "\\Tiff\\";
@@ -102,7 +120,7 @@ namespace MIVIREX
                 SavePath[9] = savepath + "MCA9\\";
                 SavePath[10] = savepath + "MCAA\\";
                 SavePath[11] = savepath + "MCAB\\";
-                for (int i = 0; i < 12; i++)
+                for (int i = 0; i < 12 && i < dirs.Length; i++)
                 {
                     Directory.CreateDirectory(SavePath[i]);
                     FileInfo[] files = dirs[i].GetFiles("*.RAW");
