@@ -2,7 +2,7 @@ namespace LOC
 {
     /// <summary>
     /// The cameras RABBIT registers. Every Tetracam model comes first, so that
-    /// FENLEVEL &lt;= MCA holds for each of them.
+    /// Camera &lt;= MCA holds for each of them.
     /// </summary>
     public enum MultiSpectralCamera
     {

@@ -23,7 +23,7 @@ namespace MIVIREX
         public class ListboxItem
         {
             public int Index;
-            public FENLEVEL.ImageInfo.BandInfo BandInfo;
+            public Camera.ImageInfo.BandInfo BandInfo;
         }
         public MainWindow()
         {
@@ -66,16 +66,16 @@ namespace MIVIREX
             {
                 // Add data into Listbox as ListboxItem (Cusom class).
                 int q;
-                switch (NewProject.FENLEVEL)
+                switch (NewProject.Camera)
                 {
                     case MultiSpectralCamera.MCA:
                         q = 0;
-                        foreach (FENLEVEL.ImageInfo c in NewProject.ImageList)
+                        foreach (Camera.ImageInfo c in NewProject.ImageList)
                         {
                             var item = new ListboxItem()
                             {
                                 Index = q,
-                                BandInfo = (FENLEVEL.ImageInfo.BandInfo)c.Bands[9],
+                                BandInfo = (Camera.ImageInfo.BandInfo)c.Bands[9],
                             };
                             Listbox.Items.Add(item);
                             ++q;
@@ -83,12 +83,12 @@ namespace MIVIREX
                         break;
                     case MultiSpectralCamera.RedEdge:
                         q = 0;
-                        foreach (FENLEVEL.ImageInfo c in NewProject.ImageList)
+                        foreach (Camera.ImageInfo c in NewProject.ImageList)
                         {
                             var item = new ListboxItem()
                             {
                                 Index = q,
-                                BandInfo = (FENLEVEL.ImageInfo.BandInfo)c.Bands[4],
+                                BandInfo = (Camera.ImageInfo.BandInfo)c.Bands[4],
                             };
                             Listbox.Items.Add(item);
                             ++q;
@@ -96,12 +96,12 @@ namespace MIVIREX
                         break;
                     case MultiSpectralCamera.Sentera:
                         q = 0;
-                        foreach (FENLEVEL.ImageInfo c in NewProject.ImageList)
+                        foreach (Camera.ImageInfo c in NewProject.ImageList)
                         {
                             var item = new ListboxItem()
                             {
                                 Index = q,
-                                BandInfo = (FENLEVEL.ImageInfo.BandInfo)c.Bands[4],
+                                BandInfo = (Camera.ImageInfo.BandInfo)c.Bands[4],
                             };
                             Listbox.Items.Add(item);
                             ++q;
@@ -109,12 +109,12 @@ namespace MIVIREX
                         break;
                     case MultiSpectralCamera.Sequoia:
                         q = 0;
-                        foreach (FENLEVEL.ImageInfo c in NewProject.ImageList)
+                        foreach (Camera.ImageInfo c in NewProject.ImageList)
                         {
                             var item = new ListboxItem()
                             {
                                 Index = q,
-                                BandInfo = (FENLEVEL.ImageInfo.BandInfo)c.Bands[3],
+                                BandInfo = (Camera.ImageInfo.BandInfo)c.Bands[3],
                             };
                             Listbox.Items.Add(item);
                             ++q;
@@ -124,12 +124,12 @@ namespace MIVIREX
 
                     case MultiSpectralCamera.FLIR:
                         q = 0;
-                        foreach (FENLEVEL.ImageInfo c in NewProject.ImageList)
+                        foreach (Camera.ImageInfo c in NewProject.ImageList)
                         {
                             var item = new ListboxItem()
                             {
                                 Index = q,
-                                BandInfo = (FENLEVEL.ImageInfo.BandInfo)c.Bands[0],
+                                BandInfo = (Camera.ImageInfo.BandInfo)c.Bands[0],
                             };
                             Listbox.Items.Add(item);
                             ++q;
@@ -148,7 +148,7 @@ namespace MIVIREX
                 // Parameter Handover for RABBIT Class
                 InputInfo = new InputInfo()
                 {
-                    FENLEVEL = NewProject.FENLEVEL,
+                    Camera = NewProject.Camera,
                     ImageList = NewProject.ImageList,
                     SavePath = NewProject.SavePath,
                     SaveFolder = NewProject.SaveFolder,
@@ -157,19 +157,19 @@ namespace MIVIREX
                 Settings.InputInfo = InputInfo;
                 
                 // Pass default parameters to Setting Windows
-                if (NewProject.FENLEVEL <= MultiSpectralCamera.MCA)
+                if (NewProject.Camera <= MultiSpectralCamera.MCA)
                 {
                     Settings.SURFThres.Text = Convert.ToString(13000);
                 }
-                else if (NewProject.FENLEVEL == MultiSpectralCamera.Sequoia || NewProject.FENLEVEL == MultiSpectralCamera.RedEdge)
+                else if (NewProject.Camera == MultiSpectralCamera.Sequoia || NewProject.Camera == MultiSpectralCamera.RedEdge)
                 {
                     Settings.SURFThres.Text = Convert.ToString(12000);
                 }
-                else if (NewProject.FENLEVEL == MultiSpectralCamera.Sentera)
+                else if (NewProject.Camera == MultiSpectralCamera.Sentera)
                 {
                     Settings.SURFThres.Text = Convert.ToString(32000);
                 }
-                else if (NewProject.FENLEVEL == MultiSpectralCamera.FLIR)
+                else if (NewProject.Camera == MultiSpectralCamera.FLIR)
                 {
                     Settings.SURFThres.Text = Convert.ToString(3000);
                 }
@@ -214,7 +214,7 @@ namespace MIVIREX
 
             if (InputInfo.IsMultipage == false)
             {
-                if (InputInfo.FENLEVEL == MultiSpectralCamera.FLIR)
+                if (InputInfo.Camera == MultiSpectralCamera.FLIR)
                 {
                     for(int i = 0; i < InputInfo.SavePath.Length; i++)
                     {
@@ -244,7 +244,7 @@ namespace MIVIREX
                 RABBIT = new RABBIT(InputInfo);
             }
             RABBIT.IsGPU = IsGPU;
-            if (InputInfo.FENLEVEL == MultiSpectralCamera.FLIR)
+            if (InputInfo.Camera == MultiSpectralCamera.FLIR)
             {
                 RABBIT.RGB_IO = NewProject.IOList[0];
                 RABBIT.IO = NewProject.IOList[1];
@@ -275,7 +275,7 @@ namespace MIVIREX
 
             // Camera Parameter
             swReport.WriteLine("Camera Parameter");
-            if (InputInfo.FENLEVEL == MultiSpectralCamera.FLIR)
+            if (InputInfo.Camera == MultiSpectralCamera.FLIR)
             {
                 swReport.WriteLine("RGB Focal Length:" + RABBIT.RGB_IO.FocalLength + " mm");
                 swReport.WriteLine("RGB PixelSize:" + RABBIT.RGB_IO.PixelSize + " mm");
@@ -294,7 +294,7 @@ namespace MIVIREX
             swReport.WriteLine("----------");
 
             swCoefs.WriteLine("Image     A1      A2      A3      B1      B2      B3      C1      C2      K1      K2      K3      P1      P2");
-            switch (InputInfo.FENLEVEL)
+            switch (InputInfo.Camera)
             {
                 case MultiSpectralCamera.MCA:
                     swReport.WriteLine("ImageName    MCA1    MCA2    MCA3    MCA4    MCA5    MCA6    MCA7    MCA8    MCA9    MCA0    MCAA    MCAB");
@@ -310,11 +310,11 @@ namespace MIVIREX
                     break;
             }
 
-            foreach (FENLEVEL.ImageInfo imageInfo in InputInfo.ImageList)
+            foreach (Camera.ImageInfo imageInfo in InputInfo.ImageList)
             {
                 RABBIT.BBR(imageInfo, InputInfo.IsIndependent);
                 worker.ReportProgress((int)(c++ / InputInfo.ImageList.Count * 100));
-                switch (InputInfo.FENLEVEL)
+                switch (InputInfo.Camera)
                 {
                     case MultiSpectralCamera.MCA:
                         swReport.WriteLine(Path.GetFileNameWithoutExtension(imageInfo.Bands[9].ReName) + "  " + RABBIT.Report[10].RMSE + "/" + RABBIT.Report[10].Matches + "  " + RABBIT.Report[7].RMSE + "/" + RABBIT.Report[7].Matches + "  "+ RABBIT.Report[6].RMSE + "/" + RABBIT.Report[6].Matches+ "  "+ RABBIT.Report[5].RMSE + "/" + RABBIT.Report[5].Matches+ "  "

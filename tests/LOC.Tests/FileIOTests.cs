@@ -22,7 +22,7 @@ namespace Tests
                 File.WriteAllText(Path.Combine(folder, band, band + "_0001.txt"), "");
             }
 
-            new FileIO().ReadMultiSpectralList(folder, MultiSpectralCamera.SEQUOIA, out List<FENLEVEL.ImageInfo> list);
+            new FileIO().ReadMultiSpectralList(folder, MultiSpectralCamera.SEQUOIA, out List<Camera.ImageInfo> list);
 
             Assert.Equal(2, list.Count);
             Assert.Equal(new[] { "GRE_0001.tif", "NIR_0001.tif", "RED_0001.tif", "REG_0001.tif" }, list[0].Bands.ConvertAll(b => b.ReName));
@@ -38,7 +38,7 @@ namespace Tests
             File.WriteAllText(Path.Combine(folder, "DJI_0001_r.jpg"), "");
             File.WriteAllText(Path.Combine(folder, "DJI_0001.JPG"), "");
 
-            new FileIO().ReadMultiSpectralList(folder, MultiSpectralCamera.FLIR_DUO_PRO_R, out List<FENLEVEL.ImageInfo> list);
+            new FileIO().ReadMultiSpectralList(folder, MultiSpectralCamera.FLIR_DUO_PRO_R, out List<Camera.ImageInfo> list);
 
             Assert.Equal(2, list.Count);
             Assert.Equal("DJI_0001_r.tif", list[0].Bands[0].ReName);

@@ -16,14 +16,14 @@ namespace LOC.Photogrammetry
         /// Every camera but the FLIR: one sub-folder a band in ordinal name order, capture k is
         /// the k-th TIFF of every band folder. FLIR: one capture a *_R.JPG. Nothing found: null.
         /// </summary>
-        public void ReadMultiSpectralList(string folder, MultiSpectralCamera camera, out List<FENLEVEL.ImageInfo> list)
+        public void ReadMultiSpectralList(string folder, MultiSpectralCamera camera, out List<Camera.ImageInfo> list)
         {
-            list = new List<FENLEVEL.ImageInfo>();
+            list = new List<Camera.ImageInfo>();
             if (camera == MultiSpectralCamera.FLIR_DUO_PRO_R)
             {
                 foreach (string file in Sorted(Directory.GetFiles(folder), f => f.EndsWith("_R.JPG", StringComparison.OrdinalIgnoreCase)))
                 {
-                    var imageInfo = new FENLEVEL.ImageInfo();
+                    var imageInfo = new Camera.ImageInfo();
                     imageInfo.Bands.Add(Band(file));
                     list.Add(imageInfo);
                 }
@@ -35,7 +35,7 @@ namespace LOC.Photogrammetry
                 int captures = bands.Length == 0 ? 0 : bands.Min(b => b.Length);
                 for (int k = 0; k < captures; k++)
                 {
-                    var imageInfo = new FENLEVEL.ImageInfo();
+                    var imageInfo = new Camera.ImageInfo();
                     foreach (string[] band in bands)
                     {
                         imageInfo.Bands.Add(Band(band[k]));
@@ -126,9 +126,9 @@ namespace LOC.Photogrammetry
             return kept;
         }
 
-        private static FENLEVEL.ImageInfo.BandInfo Band(string file)
+        private static Camera.ImageInfo.BandInfo Band(string file)
         {
-            return new FENLEVEL.ImageInfo.BandInfo()
+            return new Camera.ImageInfo.BandInfo()
             {
                 FileName = file,
                 ReName = Path.GetFileNameWithoutExtension(file) + ".tif",

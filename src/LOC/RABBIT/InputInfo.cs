@@ -7,8 +7,8 @@ namespace LOC.RABBIT
     /// </summary>
     public class InputInfo
     {
-        public MultiSpectralCamera FENLEVEL;
-        public List<FENLEVEL.ImageInfo> ImageList;
+        public MultiSpectralCamera Camera;
+        public List<Camera.ImageInfo> ImageList;
         public string[] SavePath;
         public string SaveFolder;
         public bool IsIndependent;

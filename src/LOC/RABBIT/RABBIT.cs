@@ -40,15 +40,15 @@ namespace LOC.RABBIT
         /// every slave band is fitted anew (Report in the camera's Report order); else the held
         /// Report is used again.
         /// </summary>
-        public void BBR(FENLEVEL.ImageInfo imageInfo, bool isIndependent)
+        public void BBR(Camera.ImageInfo imageInfo, bool isIndependent)
         {
-            if (InputInfo.FENLEVEL == MultiSpectralCamera.FLIR_DUO_PRO_R)
+            if (InputInfo.Camera == MultiSpectralCamera.FLIR_DUO_PRO_R)
             {
                 BBRFLIR(imageInfo.Bands[0], isIndependent);
                 return;
             }
             Bands = imageInfo.Bands.Select(b => ImageFile.ReadTiff(b.FileName)).ToArray();
-            int[] order = ReportOrder(InputInfo.FENLEVEL, Bands.Length, out int master);
+            int[] order = ReportOrder(InputInfo.Camera, Bands.Length, out int master);
             GrayImage masterImage = Bands[master];
             if (isIndependent || Report == null)
             {
@@ -79,7 +79,7 @@ namespace LOC.RABBIT
         /// thermal is fitted to the corrected visible. Writes Original, LOC and Aligned (with the
         /// visible grid as _RGB), or the visible grid and the aligned thermal as two pages.
         /// </summary>
-        private void BBRFLIR(FENLEVEL.ImageInfo.BandInfo band, bool isIndependent)
+        private void BBRFLIR(Camera.ImageInfo.BandInfo band, bool isIndependent)
         {
             RadiometricJpeg flir = RadiometricJpeg.Read(band.FileName);
             GrayImage visible = ImageFile.DecodeJpeg(flir.Visible);

@@ -13,8 +13,8 @@ namespace MIVIREX {
     
     public partial class NewWindow : Window {
 
-        public LOC.MultiSpectralCamera FENLEVEL;
-        public List<LOC.RABBIT.FENLEVEL.ImageInfo> ImageList;
+        public LOC.MultiSpectralCamera Camera;
+        public List<LOC.RABBIT.Camera.ImageInfo> ImageList;
         public List<LOC.Photogrammetry.InOrietation> IOList;        //Inner orietation list 
         public List<LOC.Photogrammetry.ExOrietation> EOList;         //Exteriororietation
         public string SelectFolderPath;
@@ -25,7 +25,7 @@ namespace MIVIREX {
         object dummyNode = null;
 
         public NewWindow() {
-            FENLEVEL_Image = new Image();
+            Camera_Image = new Image();
             ModelPannel = new StackPanel();
             InitializeComponent();
         }
@@ -89,7 +89,7 @@ namespace MIVIREX {
             if(SelectPath.IsReadOnly == false) {
                 SelectPath.Text = SelectFolderPath;
                 
-                if(FENLEVEL == LOC.MultiSpectralCamera.FLIR_DUO_PRO_R) {
+                if(Camera == LOC.MultiSpectralCamera.FLIR_DUO_PRO_R) {
                 }else {
                     if (SelectPath.Text != "") {
                         Ok_Button.IsEnabled = true;
@@ -98,12 +98,12 @@ namespace MIVIREX {
             }
         }
         private void Next_Click(object sender, RoutedEventArgs e) {
-            if(Tabcontrol.SelectedItem == FENLEVELItem) {
+            if(Tabcontrol.SelectedItem == CameraItem) {
                 Tabcontrol.SelectedItem = BrowserItem;
                 BrowserItem.IsEnabled = true;
-                FENLEVELItem.IsEnabled = false;
+                CameraItem.IsEnabled = false;
                 Back1.IsEnabled = true;
-                if(FENLEVEL == LOC.MultiSpectralCamera.FLIR_DUO_PRO_R) {
+                if(Camera == LOC.MultiSpectralCamera.FLIR_DUO_PRO_R) {
                     IOData.IsEnabled = true;
                     ReadIO.IsEnabled = true;
                 }
@@ -111,94 +111,94 @@ namespace MIVIREX {
         }
         private void Back_Click(object sender, RoutedEventArgs e) {
             if(Tabcontrol.SelectedItem == BrowserItem) {
-                Tabcontrol.SelectedItem = FENLEVELItem;
-                FENLEVELItem.IsEnabled = true;
+                Tabcontrol.SelectedItem = CameraItem;
+                CameraItem.IsEnabled = true;
                 IOData.IsEnabled = false;
                 ReadIO.IsEnabled = false;
             }
         }
         private void MCA4_Checked(object sender, RoutedEventArgs e) {
-            FENLEVEL_Image.Source = new BitmapImage(new Uri("/RABBIT;component/Icon/MCA_12.png", UriKind.Relative));
-            FENLEVEL = LOC.MultiSpectralCamera.MCA_4;
+            Camera_Image.Source = new BitmapImage(new Uri("/RABBIT;component/Icon/MCA_12.png", UriKind.Relative));
+            Camera = LOC.MultiSpectralCamera.MCA_4;
             Info1.Text = "";
             Info1.Text = ".../Images\n" + "....../MCA1\n" + "....../MCA2\n" + "....../MCA3\n" + "....../MCA4\n";
             Info1.FontWeight = this.FontWeight;
             Info1.LineHeight = 25;
-            FENLEVEL_Next.IsEnabled = true;
+            Camera_Next.IsEnabled = true;
         }
         private void MCA6_Checked(object sender, RoutedEventArgs e) {
-            FENLEVEL_Image.Source = new BitmapImage(new Uri("/RABBIT;component/Icon/MCA_12.png", UriKind.Relative));
-            FENLEVEL = LOC.MultiSpectralCamera.MCA_6;
+            Camera_Image.Source = new BitmapImage(new Uri("/RABBIT;component/Icon/MCA_12.png", UriKind.Relative));
+            Camera = LOC.MultiSpectralCamera.MCA_6;
             Info1.Text = "";
             Info1.Text = ".../Images\n" + "....../MCA1\n" + "....../MCA2\n" + "....../\n" + "....../\n" + "....../MCA6";
             Info1.FontWeight = this.FontWeight;
             Info1.LineHeight = 25;
-            FENLEVEL_Next.IsEnabled = true;
+            Camera_Next.IsEnabled = true;
         }
         private void MCA12_Checked(object sender, RoutedEventArgs e) {
-            FENLEVEL_Image.Source = new BitmapImage(new Uri("/RABBIT;component/Icon/MCA_12.png", UriKind.Relative));
-            FENLEVEL = LOC.MultiSpectralCamera.MCA_12;
+            Camera_Image.Source = new BitmapImage(new Uri("/RABBIT;component/Icon/MCA_12.png", UriKind.Relative));
+            Camera = LOC.MultiSpectralCamera.MCA_12;
             Info1.Text = "";
             Info1.Text = ".../Images\n" + "....../MCA1\n" + "....../MCA2\n" + "....../\n" + "....../\n" + "....../MCAB";
             Info1.FontWeight = this.FontWeight;
             Info1.LineHeight = 25;
-            FENLEVEL_Next.IsEnabled = true;
+            Camera_Next.IsEnabled = true;
         }
         private void RedEdgeMX_Checked(object sender, RoutedEventArgs e) {
-            FENLEVEL_Image.Source = new BitmapImage(new Uri("/RABBIT;component/Icon/Rededge.png", UriKind.Relative));
-            FENLEVEL = LOC.MultiSpectralCamera.RedEdge;
+            Camera_Image.Source = new BitmapImage(new Uri("/RABBIT;component/Icon/Rededge.png", UriKind.Relative));
+            Camera = LOC.MultiSpectralCamera.RedEdge;
             Info1.Text = "";
             Info1.Text = ".../Images\n" + "....../Mica1\n" + "....../Mica2\n" + "....../Mica3\n" + "....../Mica4\n" + "....../Mica5\n";
             Info1.FontWeight = this.FontWeight;
             Info1.LineHeight = 25;
-            FENLEVEL_Next.IsEnabled = true;
+            Camera_Next.IsEnabled = true;
         }
         private void RedEdgeAltum_Checked(object sender, RoutedEventArgs e) {
-            FENLEVEL_Image.Source = new BitmapImage(new Uri("/RABBIT;component/Icon/Altum.png", UriKind.Relative));
-            FENLEVEL = LOC.MultiSpectralCamera.ALTUM;
+            Camera_Image.Source = new BitmapImage(new Uri("/RABBIT;component/Icon/Altum.png", UriKind.Relative));
+            Camera = LOC.MultiSpectralCamera.ALTUM;
             Info1.Text = "";
             Info1.Text = ".../Images\n" + "....../Mica1\n" + "....../Mica2\n" + "....../Mica3\n" + "....../Mica4\n" + "....../Mica5\n";
             Info1.FontWeight = this.FontWeight;
             Info1.LineHeight = 25;
-            FENLEVEL_Next.IsEnabled = true;
+            Camera_Next.IsEnabled = true;
         }
         private void Sequoia_Checked(object sender, RoutedEventArgs e) {
-            FENLEVEL_Image.Source = new BitmapImage(new Uri("/RABBIT;component/Icon/Sequoia.png", UriKind.Relative));
-            FENLEVEL = LOC.MultiSpectralCamera.SEQUOIA;
+            Camera_Image.Source = new BitmapImage(new Uri("/RABBIT;component/Icon/Sequoia.png", UriKind.Relative));
+            Camera = LOC.MultiSpectralCamera.SEQUOIA;
             Info1.Text = "";
             Info1.Text = ".../Images\n" + "....../GRE\n" + "....../RED\n" + "....../REG\n" + "....../NIR\n";
             Info1.FontWeight = this.FontWeight;
             Info1.LineHeight = 25;
-            FENLEVEL_Next.IsEnabled = true;
+            Camera_Next.IsEnabled = true;
         }
 
         private void WV_Checked(object sender, RoutedEventArgs e) {
-            FENLEVEL_Image.Source = new BitmapImage(new Uri("/RABBIT;component/Icon/MAIA.png", UriKind.Relative));
-            FENLEVEL = LOC.MultiSpectralCamera.WV;
+            Camera_Image.Source = new BitmapImage(new Uri("/RABBIT;component/Icon/MAIA.png", UriKind.Relative));
+            Camera = LOC.MultiSpectralCamera.WV;
             Info1.FontWeight = this.FontWeight;
             Info1.LineHeight = 25;
-            FENLEVEL_Next.IsEnabled = true;
+            Camera_Next.IsEnabled = true;
         }
         private void S2_Checked(object sender, RoutedEventArgs e) {
-            FENLEVEL_Image.Source = new BitmapImage(new Uri("/RABBIT;component/Icon/MAIA.png", UriKind.Relative));
-            FENLEVEL = LOC.MultiSpectralCamera.S2;
+            Camera_Image.Source = new BitmapImage(new Uri("/RABBIT;component/Icon/MAIA.png", UriKind.Relative));
+            Camera = LOC.MultiSpectralCamera.S2;
             Info1.FontWeight = this.FontWeight;
             Info1.LineHeight = 25;
-            FENLEVEL_Next.IsEnabled = true;
+            Camera_Next.IsEnabled = true;
         }
 
         private void DuoProR_Checked(object sender, RoutedEventArgs e) {
-            FENLEVEL_Image.Source = new BitmapImage(new Uri("/RABBIT;component/Icon/FLIR_DUO_PRO_R.png", UriKind.Relative));
-            FENLEVEL = LOC.MultiSpectralCamera.FLIR_DUO_PRO_R;
+            Camera_Image.Source = new BitmapImage(new Uri("/RABBIT;component/Icon/FLIR_DUO_PRO_R.png", UriKind.Relative));
+            Camera = LOC.MultiSpectralCamera.FLIR_DUO_PRO_R;
             Info1.Text = "";
             Info1.Text = ".../Images";
             Info1.FontWeight = this.FontWeight;
             Info1.LineHeight = 25;
-            FENLEVEL_Next.IsEnabled = true;
+            Camera_Next.IsEnabled = true;
         }
        
         private void Tetracam_Checked(object sender, RoutedEventArgs e) {
-            FENLEVEL_Next.IsEnabled = false;
+            Camera_Next.IsEnabled = false;
             ModelPannel.Children.Clear();
             var Micasense4 = new RadioButton {
                 Name = "MCA_4",
@@ -234,7 +234,7 @@ namespace MIVIREX {
         }
 
         private void Micasense_Checked(object sender, RoutedEventArgs e) {
-            FENLEVEL_Next.IsEnabled = false;
+            Camera_Next.IsEnabled = false;
             ModelPannel.Children.Clear();
             var RedEdgeMX = new RadioButton {
                 Content = "RedEdge-MX",
@@ -258,7 +258,7 @@ namespace MIVIREX {
         }
 
         private void Parrot_Checked(object sender, RoutedEventArgs e) {
-            FENLEVEL_Next.IsEnabled = false;
+            Camera_Next.IsEnabled = false;
             ModelPannel.Children.Clear();
             var Sequoia = new RadioButton {
                 Content = "Sequoia",
@@ -273,7 +273,7 @@ namespace MIVIREX {
         }
 
         private void MAIA_Checked(object sender, RoutedEventArgs e) {
-            FENLEVEL_Next.IsEnabled = false;
+            Camera_Next.IsEnabled = false;
             ModelPannel.Children.Clear();
             var MAIAWV = new RadioButton {
                 Content = "MAIA-WV",
@@ -298,7 +298,7 @@ namespace MIVIREX {
         }
 
         private void FLIR_Checked(object sender, RoutedEventArgs e) {
-            FENLEVEL_Next.IsEnabled = false;
+            Camera_Next.IsEnabled = false;
             ModelPannel.Children.Clear();
             var DuoProR = new RadioButton {
                 Content = "Duo Pro R",
@@ -322,7 +322,7 @@ namespace MIVIREX {
                     Directory.CreateDirectory(SaveFolder);
                 }
      
-                switch (FENLEVEL) {
+                switch (Camera) {
                     case LOC.MultiSpectralCamera.MCA_4: {
                             SavePath = new string[5];
                             SavePath[0] = SaveFolder + "MCA0\\";
@@ -407,7 +407,7 @@ namespace MIVIREX {
                 }
                
                 try {
-                    loc.ReadMultiSpectralList(SelectFolderPath, FENLEVEL, out ImageList);
+                    loc.ReadMultiSpectralList(SelectFolderPath, Camera, out ImageList);
                 } catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException) {
                     ImageList = null;
                     MessageBox.Show(ex.Message);

@@ -5,7 +5,7 @@ namespace LOC.RABBIT
     /// <summary>
     /// The captures of a camera folder: one ImageInfo a capture, one BandInfo a band.
     /// </summary>
-    public class FENLEVEL
+    public class Camera
     {
         public class ImageInfo
         {
