@@ -75,7 +75,7 @@ namespace MIVIREX
                             var item = new ListboxItem()
                             {
                                 Index = q,
-                                BandInfo = (Camera.ImageInfo.BandInfo)c.Bands[9],
+                                BandInfo = c.Bands[9],
                             };
                             Listbox.Items.Add(item);
                             ++q;
@@ -88,7 +88,7 @@ namespace MIVIREX
                             var item = new ListboxItem()
                             {
                                 Index = q,
-                                BandInfo = (Camera.ImageInfo.BandInfo)c.Bands[4],
+                                BandInfo = c.Bands[4],
                             };
                             Listbox.Items.Add(item);
                             ++q;
@@ -101,7 +101,7 @@ namespace MIVIREX
                             var item = new ListboxItem()
                             {
                                 Index = q,
-                                BandInfo = (Camera.ImageInfo.BandInfo)c.Bands[4],
+                                BandInfo = c.Bands[4],
                             };
                             Listbox.Items.Add(item);
                             ++q;
@@ -114,7 +114,7 @@ namespace MIVIREX
                             var item = new ListboxItem()
                             {
                                 Index = q,
-                                BandInfo = (Camera.ImageInfo.BandInfo)c.Bands[3],
+                                BandInfo = c.Bands[3],
                             };
                             Listbox.Items.Add(item);
                             ++q;
@@ -129,7 +129,7 @@ namespace MIVIREX
                             var item = new ListboxItem()
                             {
                                 Index = q,
-                                BandInfo = (Camera.ImageInfo.BandInfo)c.Bands[0],
+                                BandInfo = c.Bands[0],
                             };
                             Listbox.Items.Add(item);
                             ++q;
@@ -205,8 +205,8 @@ namespace MIVIREX
             // Pass the Setting form's parameter to mainwindow.
             InputInfo.IsIndependent = Settings.Independent.IsChecked == true;
             InputInfo.IsMultipage = Settings.MultiPage.IsChecked == true;
-            InputInfo.FeaturePoints = Convert.ToInt32(Settings.SURFThres.Text.ToString());
-            InputInfo.MatchingThres = Convert.ToSingle(Settings.SURFMatchingThres.Text.ToString());
+            InputInfo.FeaturePoints = Convert.ToInt32(Settings.SURFThres.Text);
+            InputInfo.MatchingThres = Convert.ToSingle(Settings.SURFMatchingThres.Text);
             if (Settings.GPU.IsChecked == true)
             {
                 IsGPU = true;
