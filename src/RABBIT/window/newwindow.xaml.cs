@@ -25,8 +25,6 @@ namespace MIVIREX {
         object dummyNode = null;
 
         public NewWindow() {
-            Camera_Image = new Image();
-            ModelPannel = new StackPanel();
             InitializeComponent();
         }
         private void Window_Hide(object sender, System.ComponentModel.CancelEventArgs e) {
@@ -63,8 +61,8 @@ namespace MIVIREX {
                     return;
                 }
                 foreach (string directory in directories) {
-                    DirectoryInfo di32 = new DirectoryInfo(directory);
-                    if((di32.Attributes & FileAttributes.Hidden) == FileAttributes.Hidden) {
+                    DirectoryInfo directoryInfo = new DirectoryInfo(directory);
+                    if((directoryInfo.Attributes & FileAttributes.Hidden) == FileAttributes.Hidden) {
                         continue;
                     }else {
                         var subitem = new TreeViewItem {
@@ -200,37 +198,37 @@ namespace MIVIREX {
         private void Tetracam_Checked(object sender, RoutedEventArgs e) {
             Camera_Next.IsEnabled = false;
             ModelPannel.Children.Clear();
-            var Micasense4 = new RadioButton {
+            var MCA4 = new RadioButton {
                 Name = "MCA_4",
                 Content = "MCA-4",
                 Height = 20,
                 Margin = new Thickness(5, 10, 0, 0),
                 FontSize = 14,
             };
-            Micasense4.Checked += new RoutedEventHandler(MCA4_Checked);
-            Micasense4.FontWeight = this.FontWeight;
-            var Micasense6 = new RadioButton {
+            MCA4.Checked += new RoutedEventHandler(MCA4_Checked);
+            MCA4.FontWeight = this.FontWeight;
+            var MCA6 = new RadioButton {
                 Name = "MCA_6",
                 Content = "MCA-6",
                 Height = 20,
                 Margin = new Thickness(5, 10, 0, 0),
                 FontSize = 14
             };
-            Micasense6.Checked += new RoutedEventHandler(MCA6_Checked);
-            Micasense6.FontWeight = this.FontWeight;
-            var Micasense12 = new RadioButton {
+            MCA6.Checked += new RoutedEventHandler(MCA6_Checked);
+            MCA6.FontWeight = this.FontWeight;
+            var MCA12 = new RadioButton {
                 Name = "MCA_12",
                 Content = "MCA-12",
                 Height = 20,
                 Margin = new Thickness(5, 10, 0, 0),
                 FontSize = 14
             };
-            Micasense12.Checked += new RoutedEventHandler(MCA12_Checked);
-            Micasense12.FontWeight = this.FontWeight;
+            MCA12.Checked += new RoutedEventHandler(MCA12_Checked);
+            MCA12.FontWeight = this.FontWeight;
 
-            ModelPannel.Children.Add(Micasense4);
-            ModelPannel.Children.Add(Micasense6);
-            ModelPannel.Children.Add(Micasense12);
+            ModelPannel.Children.Add(MCA4);
+            ModelPannel.Children.Add(MCA6);
+            ModelPannel.Children.Add(MCA12);
         }
 
         private void Micasense_Checked(object sender, RoutedEventArgs e) {
